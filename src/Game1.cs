@@ -82,17 +82,14 @@ namespace P9_1
         protected override void Update(GameTime gameTime)
         {
             // Allows the game to exit
-            GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
             // The phone's hardware Back key is reported as this button.
-            GamePadButtons Buttons = gamePadState.Buttons;
-            if (Buttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
                 this.Exit();
             // Raw touches are read only while the music is paused by a sideways drag; each new
             // finger press fires one sound, so two fingers in one frame play it twice.
             if (fireIsAllowed)
             {
-                TouchCollection collection = TouchPanel.GetState();
-                foreach (TouchLocation current in collection)
+                foreach (TouchLocation current in TouchPanel.GetState())
                 {
                     if (current.State == TouchLocationState.Pressed)
                     {
