@@ -89,9 +89,9 @@ namespace P9_1
             // finger press fires one sound, so two fingers in one frame play it twice.
             if (fireIsAllowed)
             {
-                foreach (TouchLocation current in TouchPanel.GetState())
+                foreach (TouchLocation touch in TouchPanel.GetState())
                 {
-                    if (current.State == TouchLocationState.Pressed)
+                    if (touch.State == TouchLocationState.Pressed)
                     {
                         MySound2.Play();
                     }
