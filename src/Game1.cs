@@ -143,7 +143,7 @@ namespace P9_1
                         MySound1.Play(0.3F, 0.0F, 0.0F);
                     }
                 }
-            };
+            }
 
             // Shows the player state name, such as Playing, Paused or Stopped, drawn in the
             // top-left corner.
